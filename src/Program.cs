@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Web;
 using Microsoft.Win32;
@@ -30,9 +31,10 @@ namespace Agent.DotNETChecker
                     Environment.Exit(2);
                 }
 
-                // Constructing this System.Web type makes the runtime load that assembly, and a
-                // missing assembly surfaces as the FileNotFoundException below.
-                var test = new HtmlString("test");
+                // Constructing this System.Web type in a method of its own makes the runtime load
+                // that assembly when the call runs, so a missing assembly surfaces as the
+                // FileNotFoundException below rather than before Main starts.
+                ConstructHtmlString();
 
                 // Exit codes: 1337 means success, 2 a registry problem, 42 a missing System.Web,
                 // and 60 any other exception.
@@ -53,6 +55,12 @@ namespace Agent.DotNETChecker
 
                 }
 
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void ConstructHtmlString()
+        {
+            var test = new HtmlString("test");
         }
 
         static void Application_UnhandledException(object sender, UnhandledExceptionEventArgs e)

@@ -29,6 +29,9 @@ key "$tmp/bad" Version4.8
 check "Version beginning with Version: 2" 2 'not present: Version4\.8$' "$tmp/bad"
 touch "$tmp/file"
 check "registry is a plain file: 60" 60 'Unexpected exception' "$tmp/file"
+mkdir "$tmp/empty"
+check "System.Web missing: 42" 42 'Missing full \.net profile' "$tmp/ok" \
+  unshare -m sh -c 'mount --bind "$0" /usr/lib/mono/gac/System.Web && exec mono "$1"' "$tmp/empty"
 
 echo "$passed passed, $failed failed"
 [ "$failed" = 0 ]
