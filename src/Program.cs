@@ -60,7 +60,7 @@ namespace Agent.DotNETChecker
         [MethodImpl(MethodImplOptions.NoInlining)]
         static void ConstructHtmlString()
         {
-            var test = new HtmlString("test");
+            new HtmlString("test");
         }
 
         static void Application_UnhandledException(object sender, UnhandledExceptionEventArgs e)
